@@ -1,0 +1,5 @@
+using Volo.Abp.Modularity;
+
+namespace IxvoLio.Shared.Hosting.Microservices;
+
+public class IxvoLioSharedHostingMicroservicesModule : AbpModule { }
