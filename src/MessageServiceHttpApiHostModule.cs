@@ -123,6 +123,17 @@ public class MessageServiceHttpApiHostModule : AbpModule
         context.Services.AddHangfireServer();
     }
 
+    public override void OnApplicationInitialization(ApplicationInitializationContext context)
+    {
+        var app = context.GetApplicationBuilder();
+        app.UseRouting();
+        app.UseAuthentication();
+        app.UseAuthorization();
+        app.UseSwagger();
+        app.UseSwaggerUI(options => options.SwaggerEndpoint("/swagger/v1/swagger.json", serviceName + " API"));
+        app.UseEndpoints(endpoints => endpoints.MapControllers());
+    }
+
     /// <summary>
     /// Runs after all modules are initialized, so pending schema updates are applied before
     /// requests depend on them.
