@@ -27,8 +27,7 @@ public class Program
         {
             // Matched by type name, not type, so no reference to that exception's assembly is
             // needed; it is rethrown rather than logged as a crash.
-            var isStopTheHostException = ex.GetType().Name.Equals("StopTheHostException", StringComparison.Ordinal);
-            if (isStopTheHostException) { throw; }
+            if (ex.GetType().Name.Equals("StopTheHostException", StringComparison.Ordinal)) { throw; }
             Log.Fatal(ex, $"{assemblyName} terminated unexpectedly!");
             return 1;
         } finally
