@@ -84,7 +84,7 @@ public class MessageServiceHttpApiHostModule : AbpModule
             },
             apiTitle: serviceName + " API",
             apiVersion: "v1",
-            secondVersion: "v1"
+            documentName: "v1"
         );
         //添加Jwt认证
         JwtBearerConfigurationHelper.Configure(context, serviceName);

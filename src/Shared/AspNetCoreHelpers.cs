@@ -38,11 +38,11 @@ public static class ApplicationBuilderHelper
 public static class SwaggerWithAuthConfigurationHelper
 {
     public static void Configure(ServiceConfigurationContext context, string? authority, Dictionary<string, string> scopes,
-        string apiTitle, string apiVersion, string secondVersion)
+        string apiTitle, string apiVersion, string documentName)
     {
         context.Services.AddSwaggerGen(options =>
         {
-            options.SwaggerDoc(secondVersion, new OpenApiInfo { Title = apiTitle, Version = apiVersion });
+            options.SwaggerDoc(documentName, new OpenApiInfo { Title = apiTitle, Version = apiVersion });
             options.AddSecurityDefinition("oauth2", new OpenApiSecurityScheme
             {
                 Type = SecuritySchemeType.OAuth2,
